@@ -1,8 +1,9 @@
+using System.Collections.Generic;
+using System.IO;
 using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using UnityEngine.Events;
 using VirtualStudio3.Composition3;
-using VirtualStudio3.UI3;
 
 namespace VirtualStudio3.Media3 {
     /// <summary>
@@ -40,6 +41,11 @@ namespace VirtualStudio3.Media3 {
         /// </summary>
         public static Vector2Int thumbnailSize = new Vector2Int(310, 174);
 
+        /// <summary>
+        /// The imported items, in the order imported.
+        /// </summary>
+        public static List<MediaPoolItem3> items = new List<MediaPoolItem3>();
+
         private void Awake() {
             _instance = this;
         }
@@ -49,6 +55,7 @@ namespace VirtualStudio3.Media3 {
         }
 
         public static void Initialize(UnityAction onFinish) {
+            onFinish.Invoke();
         }
 
         public static void ImportImageDialog() {
@@ -75,9 +82,52 @@ namespace VirtualStudio3.Media3 {
         }
 
         private static void ImportImage(string path) {
+            Texture2D image = MediaImporter3.LoadImage(path);
+            items.Add(CreateItem(MediaType3.Image, path, new Vector2Int(image.width, image.height), image));
         }
 
+        /// <summary>
+        /// Opens the file in the preview player; the item is added once its first frame is ready.
+        /// </summary>
         private static void ImportVideo(string path) {
+            MediaPlayerTmp3.OpenMedia(path, () => {
+                MediaPoolItem3 item = CreateItem(MediaType3.Video, path, MediaPlayerTmp3.GetVideoSize(), MediaPlayerTmp3.GetTexture());
+                item.fps = MediaPlayerTmp3.GetVideoFrameRate();
+                item.durationSeconds = MediaPlayerTmp3.GetDuration();
+                item.durationFrames = MediaPlayerTmp3.GetDurationFrames();
+                item.format = MediaPlayerTmp3.GetFormat();
+                MediaPlayerTmp3.CloseMedia();
+                items.Add(item);
+            });
+        }
+
+        private static MediaPoolItem3 CreateItem(MediaType3 type, string path, Vector2Int size, Texture picture) {
+            return new MediaPoolItem3 {
+                type = type,
+                uid = System.Guid.NewGuid().ToString(),
+                originalFilePath = path,
+                fileName = Path.GetFileName(path),
+                fileSize = new FileInfo(path).Length / (1024f * 1024f),
+                format = Path.GetExtension(path).TrimStart('.'),
+                size = size,
+                width = size.x,
+                height = size.y,
+                icon = CreateIcon((Texture2D)picture)
+            };
+        }
+
+        /// <summary>
+        /// The whole picture stretched into a thumbnailSize texture, nearest pixel.
+        /// </summary>
+        private static Texture2D CreateIcon(Texture2D picture) {
+            Texture2D icon = new Texture2D(thumbnailSize.x, thumbnailSize.y);
+            for (int y = 0; y < icon.height; y++) {
+                for (int x = 0; x < icon.width; x++) {
+                    icon.SetPixel(x, y, picture.GetPixel(x * picture.width / icon.width, y * picture.height / icon.height));
+                }
+            }
+            icon.Apply();
+            return icon;
         }
     }
 }
