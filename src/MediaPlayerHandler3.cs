@@ -74,7 +74,9 @@ namespace VirtualStudio3.Media3 {
         /// </summary>
         public static void RemoveMediaPlayer(string uid) {
             if (mediaPlayers.ContainsKey(uid)) {
-                Destroy(mediaPlayers[uid].gameObject);
+                if (mediaPlayers[uid] != null) {
+                    Destroy(mediaPlayers[uid].gameObject);
+                }
                 mediaPlayers.Remove(uid);
             }
         }
@@ -88,7 +90,7 @@ namespace VirtualStudio3.Media3 {
             List<string> keys = new List<string>(mediaPlayers.Keys);
             foreach (string key in keys) {
                 if (!keeps.Contains(key)) {
-                    if (mediaPlayers[key].gameObject != null) {
+                    if (mediaPlayers[key] != null && mediaPlayers[key].gameObject != null) {
                         Destroy(mediaPlayers[key].gameObject);
                     }
                     if (mediaPlayers[key] != null) {
@@ -101,7 +103,9 @@ namespace VirtualStudio3.Media3 {
 
         public static void Clear() {
             foreach (MediaPlayer3 mediaPlayer in mediaPlayers.Values) {
-                Destroy(mediaPlayer.gameObject);
+                if (mediaPlayer != null) {
+                    Destroy(mediaPlayer.gameObject);
+                }
             }
             mediaPlayers.Clear();
         }
