@@ -50,7 +50,7 @@ namespace VirtualStudio3.Media3 {
             _mediaPlayer.Events.RemoveListener(OnMediaPlayerEvent);
         }
 
-        private void OnStop(int arg0) {
+        private void OnStop(int frame) {
             _mediaPlayer.Control.Stop();
         }
 

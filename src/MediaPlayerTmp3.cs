@@ -59,8 +59,8 @@ namespace VirtualStudio3.Media3 {
             }
         }
 
-        private static void OnFirstFrameReady(MediaPlayer arg0, MediaPlayerEvent.EventType arg1, ErrorCode arg2) {
-            if (arg1 == MediaPlayerEvent.EventType.FirstFrameReady) {
+        private static void OnFirstFrameReady(MediaPlayer mp, MediaPlayerEvent.EventType eventType, ErrorCode code) {
+            if (eventType == MediaPlayerEvent.EventType.FirstFrameReady) {
                 _mediaPlayer.Events.RemoveListener(OnFirstFrameReady);
                 _onMediaReady?.Invoke();
             }
@@ -83,8 +83,8 @@ namespace VirtualStudio3.Media3 {
         /// <summary>
         /// Removes itself on the first FinishedSeeking so later seeks don't repeat the callback.
         /// </summary>
-        private static void OnSeekFinished(MediaPlayer arg0, MediaPlayerEvent.EventType arg1, ErrorCode arg2) {
-            if (arg1 == MediaPlayerEvent.EventType.FinishedSeeking) {
+        private static void OnSeekFinished(MediaPlayer mp, MediaPlayerEvent.EventType eventType, ErrorCode code) {
+            if (eventType == MediaPlayerEvent.EventType.FinishedSeeking) {
                 _mediaPlayer.Events.RemoveListener(OnSeekFinished);
                 _onSeekFinished?.Invoke();
             }
